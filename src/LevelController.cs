@@ -509,6 +509,8 @@ public class LevelController : MonoBehaviour
 			mStateFinishTime = float.MaxValue;
 			mCurrentState = State.TUTORIAL_ALTITUDE;
 		}
+
+		checkIfPlayerIsDestroyedAndSwitchState();
 	}
 	
 	// ---
@@ -527,6 +529,8 @@ public class LevelController : MonoBehaviour
 			mStateFinishTime = float.MaxValue;
 			mCurrentState = State.TUTORIAL_DROP_BOMB;
 		}
+
+		checkIfPlayerIsDestroyedAndSwitchState();
 	}
 	
 	// ---
@@ -559,6 +563,8 @@ public class LevelController : MonoBehaviour
 		{
 			initFlying();
 		}
+
+		checkIfPlayerIsDestroyedAndSwitchState();
 	}
 
 	// ---
