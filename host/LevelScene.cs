@@ -150,14 +150,15 @@ public static class LevelScene
 		squadrons.sideMarginForPlayerRatioProba = 10;
 		squadrons.topMarginForPlayerRatioProba = 20;
 		squadrons.bottomMarginForPlayerRatioProba = 20;
+		// The first difficulty, which the credits level flies too, has no ground guns: they would stand among the letters.
 		squadrons.EnnemyDifficulty = new EnnemyDifficultySettings[] {
-			enemies(4, 10, 2, 0.3f, 0.1f, zero, gun),
+			enemies(4, 10, 2, 0.3f, 0.1f, zero, null),
 			enemies(6, 6, 3, 0.3f, 0.2f, zero, gun),
 			enemies(8, 5, 3, 0.35f, 0.2f, zero, gun),
 			enemies(10, 4, 4, 0.4f, 0.25f, zero, gun),
 		};
-		// The credits level is another issue's: an empty alphabet keeps the parameters valid.
-		squadrons.creditParameters = new CreditParameters { alphabet = new GameObject[0] };
+		squadrons.creditParameters = new CreditParameters();
+		CreditLetters.Fill(squadrons.creditParameters, 25, LevelPrefabs.Explosions("Letter"));
 
 		TerrainManager terrain = levelObject.AddComponent<TerrainManager>();
 		terrain.terrainLibrary = LevelPrefabs.Terrain();
@@ -174,7 +175,7 @@ public static class LevelScene
 			NumberOfPlanePerSquadron = perSquadron,
 			spawnProbability = new SpawnProbability { spawnOnSideProba = side, spawnBehindProba = behind },
 			PlanePrefabList = new GameObject[] { plane },
-			landUnitPrefabList = new GameObject[] { gun },
+			landUnitPrefabList = gun == null ? new GameObject[0] : new GameObject[] { gun },
 		};
 	}
 

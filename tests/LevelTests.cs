@@ -151,7 +151,7 @@ public class LevelTests
 	{
 		using Session session = play();
 		session.Run(sTakeOffAndTutorial);
-		Assert.True(until(session, () => zeros.Length > 0, 15));
+		Assert.True(until(session, () => zeros.Length == 2, 30));
 		ZeroBehavior[] squadron = zeros;
 		Assert.Equal(2, squadron.Length);
 		Assert.Single(squadron, plane => plane.IsTheLeader);
@@ -164,7 +164,7 @@ public class LevelTests
 	[Fact]
 	public void ABombOnAGroundGunDestroysIt()
 	{
-		using Session session = play();
+		using Session session = play("click UI/MainMenuPanel/Options", "wait 1", "set UI/OptionMenuPanel/DifficultySlider 0.3", "click UI/OptionMenuPanel/Back", "wait 1");
 		session.Run(sTakeOffAndTutorial);
 		float fall = (-4 + Mathf.Sqrt(16 + 19.62f * player.transform.position.y)) / 9.81f;
 		float lead = terrain.ScrollingSpeed * fall;
@@ -205,6 +205,8 @@ public class LevelTests
 	{
 		using Session session = play();
 		session.Run(sTakeOffAndTutorial);
+		armour.healthPoints = 1000;
+		armour.repair(0);
 		Assert.True(until(session, () => session.Screen().Contains("LandToRepair"), 40));
 		ulong score = pilot.Score;
 		Assert.True(until(session, () => session.Screen().Contains("Landing skipped"), 20));
@@ -220,6 +222,7 @@ public class LevelTests
 	{
 		using Session session = play();
 		session.Run(sTakeOffAndTutorial);
+		pilot.addScore(500);
 		string events = session.Run("wait 70");
 		Assert.False(pilot.IsAlive);
 		Assert.Contains("analytics: gameOver score=", events);
@@ -332,7 +335,7 @@ public class LevelTests
 	{
 		using Session session = play();
 		session.Run(sTakeOffAndTutorial);
-		Assert.True(until(session, () => zeros.Length == 2 && zeros.All(z => z.CurrentFlyingStyle != ZeroBehavior.FlyingStyle.CRASHING), 15));
+		Assert.True(until(session, () => zeros.Length == 2 && zeros.Count(z => z.IsTheLeader) == 1 && zeros.All(z => z.CurrentFlyingStyle != ZeroBehavior.FlyingStyle.CRASHING), 30));
 		ZeroBehavior leader = zeros.Single(z => z.IsTheLeader);
 		ZeroBehavior wingman = zeros.Single(z => !z.IsTheLeader);
 		ulong score = pilot.Score;

@@ -1,5 +1,5 @@
 // Stands in for Unity's engine physics: rigidbodies moved by their velocity, and trigger messages
-// from colliders whose boxes in the world overlap. Own code, written from what the game's scripts call.
+// from colliders whose oriented boxes in the world overlap. Own code, written from what the game's scripts call.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -94,19 +94,50 @@ namespace UnityEngine
 			}
 		}
 
-		/// <summary>The box in the world around the collider: min and max corners.</summary>
-		internal void WorldBox(out Vector3 min, out Vector3 max)
+		/// <summary>The collider's box in the world: its centre, its three axes and its half sizes along them.</summary>
+		internal Box WorldBox()
 		{
+			Quaternion rotation = transform.rotation;
+			Vector3 scale = transform.lossyScale;
 			Vector3 e = LocalExtents;
-			min = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue);
-			max = -min;
-			for (int i = 0; i < 8; i++)
+			Box box = new Box();
+			box.center = transform.TransformPoint(mCenter);
+			box.axes = new Vector3[] { rotation * Vector3.right, rotation * Vector3.up, rotation * Vector3.forward };
+			box.extents = new float[] { Mathf.Abs(scale.x) * e.x, Mathf.Abs(scale.y) * e.y, Mathf.Abs(scale.z) * e.z };
+			return box;
+		}
+	}
+
+	internal struct Box
+	{
+		public Vector3 center;
+		public Vector3[] axes;
+		public float[] extents;
+
+		private float reach(Vector3 axis)
+		{
+			return extents[0] * Mathf.Abs(Vector3.Dot(axes[0], axis)) + extents[1] * Mathf.Abs(Vector3.Dot(axes[1], axis)) + extents[2] * Mathf.Abs(Vector3.Dot(axes[2], axis));
+		}
+
+		private static bool separates(Box a, Box b, Vector3 axis)
+		{
+			return axis.sqrMagnitude > 1e-8f && Mathf.Abs(Vector3.Dot(b.center - a.center, axis)) > a.reach(axis) + b.reach(axis);
+		}
+
+		/// <summary>Whether two oriented boxes overlap: no axis of either, nor a cross of two, separates them.</summary>
+		public static bool Overlap(Box a, Box b)
+		{
+			for (int i = 0; i < 3; i++)
 			{
-				Vector3 corner = mCenter + new Vector3((i & 1) == 0 ? -e.x : e.x, (i & 2) == 0 ? -e.y : e.y, (i & 4) == 0 ? -e.z : e.z);
-				Vector3 p = transform.TransformPoint(corner);
-				min = new Vector3(Mathf.Min(min.x, p.x), Mathf.Min(min.y, p.y), Mathf.Min(min.z, p.z));
-				max = new Vector3(Mathf.Max(max.x, p.x), Mathf.Max(max.y, p.y), Mathf.Max(max.z, p.z));
+				if (separates(a, b, a.axes[i]) || separates(a, b, b.axes[i]))
+					return false;
+				for (int j = 0; j < 3; j++)
+				{
+					if (separates(a, b, Vector3.Cross(a.axes[i], b.axes[j])))
+						return false;
+				}
 			}
+			return true;
 		}
 	}
 
@@ -215,12 +246,11 @@ namespace UnityEngine
 			}
 
 			int count = colliders.Count;
-			Vector3[] mins = new Vector3[count];
-			Vector3[] maxs = new Vector3[count];
+			Box[] boxes = new Box[count];
 			Rigidbody[] bodies = new Rigidbody[count];
 			for (int i = 0; i < count; i++)
 			{
-				colliders[i].WorldBox(out mins[i], out maxs[i]);
+				boxes[i] = colliders[i].WorldBox();
 				bodies[i] = colliders[i].AttachedRigidbody;
 			}
 
@@ -236,8 +266,7 @@ namespace UnityEngine
 						continue;
 					if ((bodies[i] == null && bodies[j] == null) || bodies[i] == bodies[j] || a.gameObject == b.gameObject)
 						continue;
-					if (mins[i].x > maxs[j].x || mins[j].x > maxs[i].x || mins[i].y > maxs[j].y || mins[j].y > maxs[i].y
-						|| mins[i].z > maxs[j].z || mins[j].z > maxs[i].z)
+					if (!Box.Overlap(boxes[i], boxes[j]))
 						continue;
 					overlaps.Add((a, b));
 					if (!sOverlaps.Contains((a, b)))
