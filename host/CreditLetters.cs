@@ -39,7 +39,8 @@ public static class CreditLetters
 		box.isTrigger = true;
 		box.size = new Vector3(width * 0.8f, 2, 2);
 
-		GameObject glyph = SceneKit.Make("Glyph", letter.transform);
+		// Named Model so that FlyingObject scales the glyph with the altitude, not the letter and its collider.
+		GameObject glyph = SceneKit.Make("Model", letter.transform);
 		Mesh quad = new Mesh();
 		quad.vertices = new Vector3[] { new Vector3(-width * 0.5f, 0, 1), new Vector3(width * 0.5f, 0, -1), new Vector3(width * 0.5f, 0, 1), new Vector3(-width * 0.5f, 0, -1) };
 		glyph.AddComponent<MeshFilter>().sharedMesh = quad;
