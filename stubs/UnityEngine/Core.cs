@@ -60,11 +60,6 @@ namespace UnityEngine
 			return System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this);
 		}
 
-		public override string ToString()
-		{
-			return name;
-		}
-
 		public static Object Instantiate(Object original)
 		{
 			return Engine.Clone(original, null, Quaternion.identity);
@@ -285,17 +280,6 @@ namespace UnityEngine
 			set { mGameObject.name = value; }
 		}
 
-		public string tag
-		{
-			get { return mGameObject.tag; }
-			set { mGameObject.tag = value; }
-		}
-
-		public Component GetComponent(Type type)
-		{
-			return mGameObject.GetComponent(type);
-		}
-
 		public T GetComponent<T>()
 		{
 			return mGameObject.GetComponent<T>();
@@ -314,11 +298,6 @@ namespace UnityEngine
 		public T[] GetComponentsInChildren<T>()
 		{
 			return mGameObject.GetComponentsInChildren<T>();
-		}
-
-		public void SendMessage(string methodName, object value)
-		{
-			mGameObject.SendMessage(methodName, value);
 		}
 
 		internal virtual bool IsEnabled
@@ -341,11 +320,6 @@ namespace UnityEngine
 				mEnabled = value;
 				Engine.Refresh(gameObject);
 			}
-		}
-
-		public bool isActiveAndEnabled
-		{
-			get { return mEnabled && gameObject.activeInHierarchy; }
 		}
 
 		internal override bool IsEnabled
@@ -405,12 +379,6 @@ namespace UnityEngine
 			set { mLocalRotation = mParent == null ? value : Quaternion.Inverse(mParent.rotation) * value; }
 		}
 
-		public Vector3 eulerAngles
-		{
-			get { return rotation.eulerAngles; }
-			set { rotation = Quaternion.Euler(value); }
-		}
-
 		public Vector3 forward
 		{
 			get { return rotation * Vector3.forward; }
@@ -424,7 +392,6 @@ namespace UnityEngine
 		public Transform parent
 		{
 			get { return mParent; }
-			set { SetParent(value); }
 		}
 
 		public Transform root

@@ -319,22 +319,9 @@ namespace UnityEngine
 			mExtents = size * 0.5f;
 		}
 
-		public Vector3 center
-		{
-			get { return mCenter; }
-			set { mCenter = value; }
-		}
-
 		public Vector3 size
 		{
 			get { return mExtents * 2; }
-			set { mExtents = value * 0.5f; }
-		}
-
-		public Vector3 extents
-		{
-			get { return mExtents; }
-			set { mExtents = value; }
 		}
 
 		public Vector3 min
@@ -355,11 +342,6 @@ namespace UnityEngine
 			hi = new Vector3(Math.Max(hi.x, point.x), Math.Max(hi.y, point.y), Math.Max(hi.z, point.z));
 			mCenter = (lo + hi) * 0.5f;
 			mExtents = (hi - lo) * 0.5f;
-		}
-
-		public override string ToString()
-		{
-			return "Center: " + mCenter + ", Extents: " + mExtents;
 		}
 	}
 
@@ -435,11 +417,6 @@ namespace UnityEngine
 					mSharedMesh = copy;
 				}
 				return mOwnMesh;
-			}
-			set
-			{
-				mOwnMesh = value;
-				mSharedMesh = value;
 			}
 		}
 	}

@@ -155,7 +155,6 @@ namespace UnityEngine.UI
 			public string text
 			{
 				get { return mText; }
-				set { mText = value; }
 			}
 		}
 
@@ -166,7 +165,6 @@ namespace UnityEngine.UI
 		public List<OptionData> options
 		{
 			get { return mOptions; }
-			set { mOptions = value ?? new List<OptionData>(); }
 		}
 
 		/// <summary>Kept within the options when there are some; a change is sent to onValueChanged.</summary>
