@@ -71,6 +71,7 @@ public static class ConsoleStart
 			Input.SetButton("Cancel", true);
 			Engine.RunFrame();
 			Input.SetButton("Cancel", false);
+			Engine.RunFrame();
 			break;
 		case "click":
 			click(words[1]);

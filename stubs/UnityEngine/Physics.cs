@@ -6,7 +6,6 @@ namespace UnityEngine
 {
 	public enum ForceMode
 	{
-		Impulse,
 		VelocityChange
 	}
 
@@ -42,12 +41,10 @@ namespace UnityEngine
 			set { transform.rotation = value; }
 		}
 
+		/// <summary>With ForceMode.VelocityChange, the only mode the game uses, the force is a change of velocity.</summary>
 		public void AddForce(Vector3 force, ForceMode mode)
 		{
-			if (mode == ForceMode.VelocityChange || mode == ForceMode.Impulse)
-				velocity += force;
-			else
-				velocity += force * Time.deltaTime;
+			velocity += force;
 		}
 	}
 
