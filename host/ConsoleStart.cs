@@ -139,7 +139,7 @@ public static class ConsoleStart
 			Console.WriteLine("nothing active at " + path + " to set");
 	}
 
-	/// <summary>The screen as text: active UI elements with what they show, then the planes.</summary>
+	/// <summary>The screen as text: active UI elements with what they show, then the planes, then the runway.</summary>
 	public static string Show()
 	{
 		StringBuilder screen = new StringBuilder();
@@ -153,7 +153,31 @@ public static class ConsoleStart
 			if ((go.tag == "Player" || go.tag == "Ennemy") && go.activeInHierarchy)
 				screen.AppendLine(go.name + " (" + go.tag + ") at " + go.transform.position);
 		}
+		showRunway(screen);
 		return screen.ToString();
+	}
+
+	/// <summary>The runway's axis and span while it is on screen, so that a landing can be aimed.</summary>
+	private static void showRunway(StringBuilder screen)
+	{
+		GameObject controller = GameObject.Find("Level Controller");
+		GameObject boundaryObject = GameObject.FindWithTag("Boundary");
+		if (controller == null || boundaryObject == null)
+			return;
+		TerrainManager terrain = controller.GetComponent<TerrainManager>();
+		GameBoundary boundary = boundaryObject.GetComponent<GameBoundary>();
+		// Once its first tile has scrolled off, the game gives stand-in limits for a runway that is gone.
+		bool runwayTileOnGround = false;
+		foreach (GameObject go in Engine.SceneObjects())
+		{
+			TileBehavior tile = go.GetComponent<TileBehavior>();
+			if (tile != null && go.activeInHierarchy && tile.TileType == TileBehavior.GlobalType.AIRPORT
+				&& Mathf.Abs(go.transform.position.z - LevelPrefabs.TileSize * 0.5f - terrain.RunwayBeginLimit) < 0.01f)
+				runwayTileOnGround = true;
+		}
+		if (runwayTileOnGround && terrain.RunwayBeginLimit < boundary.VisibleTop && terrain.RunwayEndLimit > boundary.VisibleBottom)
+			screen.AppendLine(string.Format(CultureInfo.InvariantCulture, "Runway at x {0:0.0}, z {1:0.0} to {2:0.0}",
+				terrain.LandingAxis, terrain.RunwayBeginLimit, terrain.RunwayEndLimit));
 	}
 
 	private static void showUI(Transform t, string path, StringBuilder screen)

@@ -1,6 +1,8 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 using C = TileBehavior.ConnectionType;
@@ -42,6 +44,15 @@ public class LevelTests
 		for (int i = 0; i < 200 && Mathf.Abs(x - player.transform.position.x) > 1.5f; i++)
 			session.Run(x > player.transform.position.x ? "tilt 0.1 0 -1" : "tilt -0.1 0 -1", "wait 0.02");
 		session.Run("tilt 0 0 -1");
+	}
+
+	/// <summary>The runway's x from its line on the screen, once the airport is there.</summary>
+	private static float runwayX(Session session)
+	{
+		Assert.True(until(session, () => session.Screen().Contains("Runway at"), 5));
+		Match line = Regex.Match(session.Screen(), @"Runway at x (-?[0-9.]+), z (-?[0-9.]+) to (-?[0-9.]+)");
+		Assert.True(line.Success);
+		return float.Parse(line.Groups[1].Value, CultureInfo.InvariantCulture);
 	}
 
 	private static GameObject[] active(Func<GameObject, bool> which)
@@ -185,13 +196,13 @@ public class LevelTests
 		using Session session = play();
 		session.Run(sTakeOffAndTutorial);
 		Assert.True(until(session, () => session.Screen().Contains("LandToRepair"), 40));
-		session.Run("wait 1");
-		steerTo(session, terrain.LandingAxis);
+		steerTo(session, runwayX(session));
 		session.Run("touch 540 700", "wait 0.1", "touch 540 1200");
 		Assert.True(until(session, () => pilot.IsLanding, 15));
 		session.Run("release");
 		Assert.True(until(session, () => session.Screen().Contains("Accuracy"), 10));
 		Assert.True(until(session, () => session.Screen().Contains("TapToTakeOff"), 10));
+		Assert.Equal(player.transform.position.x, runwayX(session), 0.1);
 		Assert.Equal(1, armour.LifePercentage);
 		Assert.Equal(LevelScene.BombCount, player.GetComponent<BombRack>().CurrentBombCount);
 		Assert.Equal(1, GameObject.Find("Level Controller").GetComponent<LevelController>().DifficultyLevel);
@@ -215,6 +226,7 @@ public class LevelTests
 		Assert.Contains("LevelNumber: \"Level 2\"", screen);
 		Assert.True(pilot.Score >= score + 150);
 		Assert.True(pilot.IsReadyToTakeEnnemies);
+		Assert.True(until(session, () => !session.Screen().Contains("Runway at"), 10));
 	}
 
 	[Fact]
@@ -377,9 +389,8 @@ public class LevelTests
 		using Session session = play();
 		session.Run(sTakeOffAndTutorial);
 		Assert.True(until(session, () => session.Screen().Contains("LandToRepair"), 40));
-		session.Run("wait 1");
-		steerTo(session, terrain.LandingAxis);
 		session.Run("touch 540 700", "wait 0.1", "touch 540 1200", "wait 2.5", "release");
+		steerTo(session, runwayX(session));
 		Assert.True(until(session, () => terrain.RunwayBeginLimit < player.transform.position.z - 30, 15));
 		session.Run("touch 540 700", "wait 0.1", "touch 540 1200");
 		Assert.True(until(session, () => pilot.IsApproaching, 5));
