@@ -91,7 +91,7 @@ public class Bomb : MonoBehaviour
 
     private void explose()
     {
-        foreach (DammageController hit in mImpactedGameObjectList)
+        foreach (DammageController hit in new HashSet<DammageController>(mImpactedGameObjectList))
         {
             hit.takeDamage(damagePoints, true, true);
         }

@@ -38,12 +38,12 @@ public class EngineSoundFX : MonoBehaviour
         if (forwardAngle > float.Epsilon)
         {
             mCurrentLerpFactor = pitchLerpAltitude;
-            pitch = pitch + (forwardAngle * pitchFactorWhenDiving);
+            pitch = pitch + (forwardAngle * Mathf.Deg2Rad * pitchFactorWhenDiving);
         }
         else if (forwardAngle < float.Epsilon)
         {
             mCurrentLerpFactor = pitchLerpAltitude;
-            pitch = pitch + (forwardAngle * pitchFactorWhenGoingUp);
+            pitch = pitch + (forwardAngle * Mathf.Deg2Rad * pitchFactorWhenGoingUp);
         }
 
         EngineAudioSource.pitch = Mathf.Lerp(EngineAudioSource.pitch, pitch, mCurrentLerpFactor * Time.deltaTime);

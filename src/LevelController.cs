@@ -302,7 +302,7 @@ public class LevelController : MonoBehaviour
 	// ---
 	private void unloadLevel()
 	{
-		if(mGameController.ShouldPlayTheCredits)
+		if(mGameController != null && mGameController.ShouldPlayTheCredits)
 		{
 			mGameController.incrementCreditLevelPlayedNumTimes(mHasPlayerFoundEasterEggInCreditLevel);
 		}

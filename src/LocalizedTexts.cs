@@ -35,7 +35,7 @@ public class LocalizedTexts {
 	public string getText(NotificationsID notifId, int value, bool use3Digits){
 		string digitsVal = value.ToString();
 		if(use3Digits && digitsVal.Length < 3) {
-			digitsVal = "_"  + digitsVal;
+			digitsVal = digitsVal.PadLeft(3, '_');
 		}
 		return Notifications[(int) notifId].Replace("%", digitsVal);
 	}

@@ -17,7 +17,7 @@ public class PropellerAnimator : MonoBehaviour
 	// Update is called once per frame
 	void Update ()
 	{
-		bool lIsVisible = alwaysVisible ? true : Mathf.Abs(transform.rotation.eulerAngles.x) > minPitchToDisplay;
+		bool lIsVisible = alwaysVisible ? true : Mathf.Abs(Mathf.DeltaAngle(0, transform.rotation.eulerAngles.x)) > minPitchToDisplay;
 		mMeshRenderer.enabled = lIsVisible;
 
 		if (lIsVisible)

@@ -90,6 +90,7 @@ public class EnnemyPool
 	public enum PrefabList {PLANE, LAND_UNIT, SEA_UNIT}
 
 	private List<GameObject> mPool;
+	private List<GameObject> mPoolPrefabs;
 	private int mPoolIndex = 0;
 
 	// To be called by a Monobehaviour.
@@ -138,6 +139,7 @@ public class EnnemyPool
 			totalPlaneCount += modelToMaxCount.Value;
 
 		mPool = new List<GameObject>(totalPlaneCount);
+		mPoolPrefabs = new List<GameObject>(totalPlaneCount);
 		Vector3 spawnPosition = new Vector3(0, gameBoundary.SpawnLimitMinHeight, gameBoundary.SpawnLimitMaxTop);
 		foreach (var prefabToCount in prefabToMaxCount) 
 		{
@@ -147,6 +149,7 @@ public class EnnemyPool
 
 				currentPlane.SetActive(false);
 				mPool.Add(currentPlane);
+				mPoolPrefabs.Add(prefabToCount.Key);
 			}
 		}
 	}
@@ -158,7 +161,7 @@ public class EnnemyPool
 			for (int i = 0; i < mPool.Count; i++) 
 			{
 				int poolIndex = (mPoolIndex + i) % mPool.Count;
-				if (!mPool[poolIndex].activeSelf) 
+				if (!mPool[poolIndex].activeSelf && mPoolPrefabs[poolIndex] == prefab) 
 				{ 
 					mPoolIndex = (poolIndex + 1) % mPool.Count; //memoize for the next call
 					GameObject ennemy = mPool[poolIndex];
@@ -266,6 +269,7 @@ public partial class SquadronManager : MonoBehaviour
 			creditParameters.computeLetterWidth();
 			TextAsset textFile = Resources.Load("credit") as TextAsset;
 			mCredits = textFile.text.Split('\n');
+			mCurrentCreditLine = 0;
 		}
 
 		mTotalEnnemySpawn = 0;

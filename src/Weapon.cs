@@ -133,6 +133,7 @@ public class Weapon : MonoBehaviour
 		else
 		{
 			lDirection = weaponNozzle.transform.forward;
+			lBulletOrientation = weaponNozzle.transform.rotation;
 		}
 
 		GameObject lNewBullet = BulletManager.Instance.SpawnBullet(bulletType, weaponNozzle.transform.position, lBulletOrientation);

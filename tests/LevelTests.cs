@@ -100,6 +100,11 @@ public class LevelTests
 		Assert.True(pilot.IsReadyToTakeEnnemies);
 		Assert.True(player.transform.position.y > 5);
 		Assert.Equal(terrain.ScrollingSpeed, terrain.CurrentSpeed);
+		// The engine labours a little when climbing and revs up when diving.
+		session.Run("touch 540 1200", "wait 0.1", "touch 540 700", "wait 1");
+		Assert.InRange(engine.pitch, 0.5f, 0.99f);
+		session.Run("touch 540 1700", "wait 1");
+		Assert.InRange(engine.pitch, 1.01f, 3);
 	}
 
 	[Fact]
@@ -170,6 +175,24 @@ public class LevelTests
 		Assert.Equal(0UL, pilot.Score % 25);
 		Assert.NotEmpty(active(go => go.name == "PlayerLightSmoke(Clone)" || go.name == "PlayerHeavySmoke(Clone)"));
 		Assert.True(zeros.Length <= 4);
+
+		// A squadron flies the model it asked the pool for.
+		GameObject gun = LevelPrefabs.AAGun();
+		EnnemyPool pool = new EnnemyPool();
+		pool.initPool(new[] { new EnnemyDifficultySettings { MaxEnnemyCountOnScreen = 1, PlanePrefabList = new[] { LevelPrefabs.Zero(), gun } } },
+			EnnemyPool.PrefabList.PLANE, GameObject.FindWithTag("Boundary").GetComponent<GameBoundary>());
+		Assert.Equal("AAGun(Clone)", pool.getEnnemyFromPool(gun, Vector3.zero, Quaternion.identity).name);
+
+		// A propeller shows only when its plane pitches steeply, and not a few degrees nose down.
+		GameObject propeller = new GameObject("Propeller");
+		propeller.AddComponent<MeshRenderer>();
+		propeller.AddComponent<PropellerAnimator>();
+		propeller.transform.rotation = Quaternion.Euler(-3, 0, 0);
+		session.Run("wait 0.1");
+		Assert.False(propeller.GetComponent<MeshRenderer>().enabled);
+		propeller.transform.rotation = Quaternion.Euler(-15, 0, 0);
+		session.Run("wait 0.1");
+		Assert.True(propeller.GetComponent<MeshRenderer>().enabled);
 	}
 
 	[Fact]
