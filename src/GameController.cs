@@ -355,30 +355,36 @@ public class GameController : MonoBehaviour {
 		if(File.Exists(mDataFileName)) {
 			FileStream lSaveFile = File.OpenRead(mDataFileName);
 			BinaryReader lBinReader = new BinaryReader(lSaveFile);
-			// Read data from file:
-			// int version
-			lBinReader.ReadInt32();
-			mDifficultyLevel = lBinReader.ReadSingle();
-			MusicVolume = lBinReader.ReadSingle();
-			SFXVolume = lBinReader.ReadSingle();
-			mControlSensitivity = lBinReader.ReadSingle();
-			AltitudeInputMode = (AltitudeControlInput)lBinReader.ReadInt32();
-			mIsHUDVisible = lBinReader.ReadBoolean();
-			mShouldDisplayTutorial = lBinReader.ReadBoolean();
-			mShouldDisplayAd = lBinReader.ReadBoolean();
-			mIsCreditLevelCleared = lBinReader.ReadBoolean();
-            mCreditLevelPlayedNumTimes = lBinReader.ReadInt32();
+			try {
+				// Read data from file:
+				// int version
+				lBinReader.ReadInt32();
+				mDifficultyLevel = lBinReader.ReadSingle();
+				MusicVolume = lBinReader.ReadSingle();
+				SFXVolume = lBinReader.ReadSingle();
+				mControlSensitivity = lBinReader.ReadSingle();
+				AltitudeInputMode = (AltitudeControlInput)lBinReader.ReadInt32();
+				mIsHUDVisible = lBinReader.ReadBoolean();
+				mShouldDisplayTutorial = lBinReader.ReadBoolean();
+				mShouldDisplayAd = lBinReader.ReadBoolean();
+				mIsCreditLevelCleared = lBinReader.ReadBoolean();
+                mCreditLevelPlayedNumTimes = lBinReader.ReadInt32();
 
-			int reccordLength = lBinReader.ReadInt32();
-			HighScore = new HighScoreReccord[reccordLength];
-			for(int i = 0; i < reccordLength; i++) {
-				HighScore[i] = new HighScoreReccord();
-				HighScore[i].name = lBinReader.ReadString();
-				HighScore[i].score = lBinReader.ReadUInt64();
+				int reccordLength = lBinReader.ReadInt32();
+				HighScoreReccord[] lHighScore = new HighScoreReccord[reccordLength];
+				for(int i = 0; i < reccordLength; i++) {
+					lHighScore[i] = new HighScoreReccord();
+					lHighScore[i].name = lBinReader.ReadString();
+					lHighScore[i].score = lBinReader.ReadUInt64();
+				}
+				HighScore = lHighScore;
+				
+				mDoesNeedToSaveData = false;
+			} catch(IOException) {
+				// A truncated or damaged file: what was read stays, the rest keeps its default
+			} finally {
+				lBinReader.Close();
 			}
-			lBinReader.Close();
-			
-			mDoesNeedToSaveData = false;
 		}
 	}
 	
