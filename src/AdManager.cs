@@ -21,9 +21,7 @@ public class AdManager : MonoBehaviour {
 
 	// Use this for initialization
 	void Start () {
-		string gameId = string.Empty;
-		
-		gameId = "YOUR_UNITY_ADS_GAME_ID"; // android
+		string gameId = "YOUR_UNITY_ADS_GAME_ID"; // android
 		
 		if (!Advertisement.isInitialized) {
 			Advertisement.Initialize (gameId);
@@ -59,13 +57,13 @@ public class AdManager : MonoBehaviour {
 	private void HandleShowResult (UnityEngine.Advertisements.ShowResult result) {
 		switch (result) {
 		case ShowResult.Finished:
-			mGameController.NextAdCounter = (int) 6;
+			mGameController.NextAdCounter = 6;
 			break;
 		case ShowResult.Skipped:
-			mGameController.NextAdCounter = (int) 1;
+			mGameController.NextAdCounter = 1;
 			break;
 		case ShowResult.Failed:
-			mGameController.NextAdCounter = (int) 3;
+			mGameController.NextAdCounter = 3;
 			break;
 		}
 		

@@ -154,7 +154,7 @@ public class LevelController : MonoBehaviour
 	{
 		if(mGameController != null)
 		{
-			mDifficultyLevel = (int)((float)mGameController.DifficultyLevel * (float)LevelDifficulty.Length);
+			mDifficultyLevel = (int)(mGameController.DifficultyLevel * LevelDifficulty.Length);
 			if(mDifficultyLevel >= LevelDifficulty.Length)
 			{
 				mDifficultyLevel = LevelDifficulty.Length - 1;

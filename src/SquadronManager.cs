@@ -422,7 +422,7 @@ public partial class SquadronManager : MonoBehaviour
 		//Assign all well instantiated members to their leader task.
 		foreach (GameObject element in squadronPlanes) 
 		{
-			ZeroBehavior behaviorToUpdate = (element as GameObject).GetComponent<ZeroBehavior>();
+			ZeroBehavior behaviorToUpdate = element.GetComponent<ZeroBehavior>();
 			behaviorToUpdate.setSquadronTeam(squadronPlanes, chosenFormation);
 		}
 
