@@ -341,10 +341,10 @@ public class DammageController : MonoBehaviour
         }
         else if (level < colorChangeWithDamage.Length)
         {
-            TextMesh propellerNode = gameObject.GetComponentInChildren<TextMesh>();
-            if (propellerNode != null)
+            TextMesh textMesh = gameObject.GetComponentInChildren<TextMesh>();
+            if (textMesh != null)
             {
-                propellerNode.color = colorChangeWithDamage[level];
+                textMesh.color = colorChangeWithDamage[level];
             }
         }
     }

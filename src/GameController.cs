@@ -182,19 +182,19 @@ public class GameController : MonoBehaviour {
 			mDoesNeedToSaveData = true;
 			
 			string eventName = "adDisabled";
-			var paraPanel = new System.Collections.Generic.Dictionary<string,object>();
-			paraPanel.Add("score1", HighScore[0].score);
-			paraPanel.Add("score2", HighScore[1].score);
-			paraPanel.Add("score3", HighScore[2].score);
-			paraPanel.Add("score4", HighScore[3].score);
-			paraPanel.Add("score5", HighScore[4].score);
-			paraPanel.Add("score6", HighScore[5].score);
-			paraPanel.Add("score7", HighScore[6].score);
-			paraPanel.Add("score8", HighScore[7].score);
-			paraPanel.Add("score9", HighScore[8].score);
-			paraPanel.Add("score10", HighScore[9].score);
+			var eventParam = new System.Collections.Generic.Dictionary<string,object>();
+			eventParam.Add("score1", HighScore[0].score);
+			eventParam.Add("score2", HighScore[1].score);
+			eventParam.Add("score3", HighScore[2].score);
+			eventParam.Add("score4", HighScore[3].score);
+			eventParam.Add("score5", HighScore[4].score);
+			eventParam.Add("score6", HighScore[5].score);
+			eventParam.Add("score7", HighScore[6].score);
+			eventParam.Add("score8", HighScore[7].score);
+			eventParam.Add("score9", HighScore[8].score);
+			eventParam.Add("score10", HighScore[9].score);
 			
-			UnityEngine.Analytics.Analytics.CustomEvent(eventName, paraPanel);
+			UnityEngine.Analytics.Analytics.CustomEvent(eventName, eventParam);
         }
 		
     }
@@ -210,10 +210,10 @@ public class GameController : MonoBehaviour {
 			mDoesNeedToSaveData = true;
 			
 			string eventName = "creditCleared";
-			var paraPanel = new System.Collections.Generic.Dictionary<string,object>();
-			paraPanel.Add("creditPlayedTimes", mCreditLevelPlayedNumTimes);
+			var eventParam = new System.Collections.Generic.Dictionary<string,object>();
+			eventParam.Add("creditPlayedTimes", mCreditLevelPlayedNumTimes);
 			
-			UnityEngine.Analytics.Analytics.CustomEvent(eventName, paraPanel);
+			UnityEngine.Analytics.Analytics.CustomEvent(eventName, eventParam);
         }
     }   
 
@@ -298,11 +298,11 @@ public class GameController : MonoBehaviour {
 		mDoesNeedToSaveData = true;
 		
 		string eventName = "creditPlayed";
-		var paraPanel = new System.Collections.Generic.Dictionary<string,object>();
-		paraPanel.Add("creditPlayedTimes", mCreditLevelPlayedNumTimes);
-		paraPanel.Add("hasPlayerFoundEasterEgg", hasPlayerFoundEasterEgg);
+		var eventParam = new System.Collections.Generic.Dictionary<string,object>();
+		eventParam.Add("creditPlayedTimes", mCreditLevelPlayedNumTimes);
+		eventParam.Add("hasPlayerFoundEasterEgg", hasPlayerFoundEasterEgg);
 		
-		UnityEngine.Analytics.Analytics.CustomEvent(eventName, paraPanel);
+		UnityEngine.Analytics.Analytics.CustomEvent(eventName, eventParam);
 	}
 
     private void computeAndSetAltitudeInput() {

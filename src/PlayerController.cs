@@ -399,36 +399,36 @@ public class PlayerController : MonoBehaviour
 		mRigidBody.velocity = mFlyStick;
 
 		//Bring the pitch back to neutral near the altitude limits
-		float X;
+		float lPitch;
 		if (mRigidBody.position.y < mBoundary.minFlyableAltitude + boundaries.marginToStopPitchRoll ||
 		    mRigidBody.position.y > mBoundary.maxFlyableAltitude - boundaries.marginToStopPitchRoll)
 		{
 			var lCurrentEulerAngles = mRigidBody.rotation.eulerAngles;
-			X = Mathf.LerpAngle(lCurrentEulerAngles.x, 0, 0.1f);
+			lPitch = Mathf.LerpAngle(lCurrentEulerAngles.x, 0, 0.1f);
 		}
 		else if (mRigidBody.velocity.y > 0)
 		{
-			X = -mRigidBody.velocity.y * moveParameters.pitchSpeedUp;
+			lPitch = -mRigidBody.velocity.y * moveParameters.pitchSpeedUp;
 		}
 		else
 		{
-			X = -mRigidBody.velocity.y * moveParameters.pitchSpeedDown;
+			lPitch = -mRigidBody.velocity.y * moveParameters.pitchSpeedDown;
 		}
 
 		//Bring the roll back to neutral near the side limits
-		float Z;
+		float lRoll;
 		if (mRigidBody.position.x < boundaries.xMin + boundaries.marginToStopPitchRoll ||
 		    mRigidBody.position.x > boundaries.xMax - boundaries.marginToStopPitchRoll)
 		{
 			var lCurrentEulerAngles = mRigidBody.rotation.eulerAngles;
-			Z = Mathf.LerpAngle(lCurrentEulerAngles.z, 0, 0.1f);
+			lRoll = Mathf.LerpAngle(lCurrentEulerAngles.z, 0, 0.1f);
 		}
 		else
 		{
-			Z = -mRigidBody.velocity.x * moveParameters.rollSpeed;
+			lRoll = -mRigidBody.velocity.x * moveParameters.rollSpeed;
 		}
 
-		mRigidBody.rotation = Quaternion.Euler(X, 0, Z);
+		mRigidBody.rotation = Quaternion.Euler(lPitch, 0, lRoll);
 	}
 
 	void computeFlyStickFromInput()

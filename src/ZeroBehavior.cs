@@ -153,10 +153,10 @@ public class ZeroBehavior : MonoBehaviour
 		mPlayer = GameObject.FindWithTag("Player");
 		mPlayerController = mPlayer.GetComponent<PlayerController>();
 
-		DammageController lL = GetComponent<DammageController>();
+		DammageController lDammageController = GetComponent<DammageController>();
 		// Registers noHealthPointNotification, so death reaches this script through the damage
 		// component.
-		lL.addDeadCallbackNotification(noHealthPointNotification);
+		lDammageController.addDeadCallbackNotification(noHealthPointNotification);
 	}
 		
 	/// <summary>
@@ -269,12 +269,12 @@ public class ZeroBehavior : MonoBehaviour
 			// On calcul l'angle du roulis en fonction de la position du personnage a l'ecran.
 			// Si le personnage arrive a un coter, on l'incline vers l'autre cote pour qu'il 
 			// continue sa route de l'autre cote de l'ecran
-			Vector2 lA = new Vector2(transform.right.x, transform.right.z).normalized;
-			Vector2 lB = new Vector2(mRigidBody.velocity.x, mRigidBody.velocity.z);
-			// lA is a unit vector and lB is the raw horizontal velocity, so roll grows with
-			// sideways speed. A sideways speed of 4 along the right axis with rollSpeed 5 gives
-			// -20 degrees before clamping to maxRollAngle.
-			float lDot = -Vector2.Dot(lA, lB);
+			Vector2 lRightAxis = new Vector2(transform.right.x, transform.right.z).normalized;
+			Vector2 lHorizontalVelocity = new Vector2(mRigidBody.velocity.x, mRigidBody.velocity.z);
+			// lRightAxis is a unit vector and lHorizontalVelocity is the raw horizontal velocity, so
+			// roll grows with sideways speed. A sideways speed of 4 along the right axis with
+			// rollSpeed 5 gives -20 degrees before clamping to maxRollAngle.
+			float lDot = -Vector2.Dot(lRightAxis, lHorizontalVelocity);
 			float lRoll = lDot *moveParameters.rollSpeed;
 			lRoll = Mathf.Clamp(lRoll, -moveParameters.maxRollAngle, moveParameters.maxRollAngle);
 			
@@ -965,8 +965,8 @@ public class ZeroBehavior : MonoBehaviour
 		if(transform.position.y < 0.0f)
 		{
 			mAudioSource.Stop();
-			DammageController lL = GetComponent<DammageController>();
-			lL.playCrashExplosionAndDestroyMe();
+			DammageController lDammageController = GetComponent<DammageController>();
+			lDammageController.playCrashExplosionAndDestroyMe();
 		}
 		return false;
 	}
