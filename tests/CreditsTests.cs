@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The credits level: one test a job through the start, then the rules of the letters.</summary>
+/// <summary>The credits level played through the start, then the rules of the letters.</summary>
 public class CreditsTests
 {
 	private static GameObject[] letters => GameObject.FindGameObjectsWithTag("Ennemy");

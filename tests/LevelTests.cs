@@ -7,7 +7,7 @@ using UnityEngine;
 using Xunit;
 using C = TileBehavior.ConnectionType;
 
-/// <summary>The level (scene 1): one test a job of the issue through the start, then the rules they rest on.</summary>
+/// <summary>The level (scene 1) played through the start, then the rules it rests on.</summary>
 public class LevelTests
 {
 	/// <summary>Take-off, then each tutorial step: tilt to move, slide down to climb, then a short tap (the slide's release) drops the bomb.</summary>
@@ -68,7 +68,7 @@ public class LevelTests
 		Assert.True(until(session, () => session.Screen().Contains("TapToContinue"), 120));
 	}
 
-	// ---------------------------------------------------------------- jobs
+	// ---------------------------------------------------------------- played through the start
 
 	[Fact]
 	public void TheLevelOpensOnARunwayReadyForTakeOff()
